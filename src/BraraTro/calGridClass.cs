@@ -1,0 +1,49 @@
+using System;
+
+namespace GalroVan
+{
+    public class calGridFitter : IDisposable
+    {
+        unsafe calGridEvaluator* fitty;
+
+        void destroy()
+        {
+            release_resources();
+        }
+
+        unsafe void release_resources()
+        {
+            {
+                calGridEvaluator* local = fitty;
+                if (local != null)
+                {
+                    NativeMethods.calGridEvaluatorDestructor(local);
+                    NativeMethods.operatorDelete(local, 80u);
+                    fitty = null;
+                }
+            }
+            GC.KeepAlive(this); 
+
+        }
+
+        protected  virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                release_resources();
+
+            }
+            else
+            {
+                release_resources();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this); 
+        }
+    } 
+
+}

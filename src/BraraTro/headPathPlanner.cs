@@ -1,0 +1,72 @@
+using System;
+using System.Runtime.CompilerServices;
+using Velvovex.GlobalTypes;
+
+namespace GalroVan
+{
+    /// <summary>
+    /// Encapsulate the native planner object.
+    /// </summary>
+    public class headPathPlan : IDisposable
+    {
+        /// <summary>
+        /// Points to native planner object.
+        /// </summary>
+        unsafe headPlanner *planner;
+
+        void destroy()
+        {
+            release_resources();
+        }
+
+        unsafe void release_resources()
+        {
+            {
+                headPlanner *local = planner;
+                if (local != null)
+                {
+                    NativeMethods.head_planner_destructor(local);
+                    NativeMethods.operatorDelete(local, 56u);
+                    planner = null;
+                }
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Bound to indexer to native object.
+        /// </summary>
+        [IndexerName("alignment")]
+        public unsafe Vector this[int ii]
+        {
+            get
+            {     
+                double *xx = NativeMethods.head_planner_getNextXYZ(planner, ii); 
+                Vector vv = new Vector(xx[0],xx[1],xx[2]);
+
+                GC.KeepAlive(this); 
+                return vv;
+            }
+        }
+
+            protected virtual void Dispose(
+            bool disposing)
+        {
+            if (disposing)
+            {
+                release_resources();
+
+            }
+            else
+            {
+                release_resources();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

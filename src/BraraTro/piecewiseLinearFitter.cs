@@ -1,0 +1,7 @@
+namespace GalroVan
+{
+    public class piecewiseLinearFitter
+    {
+        unsafe piecewiseLinearFitterNative* fitter;
+    }
+}
