@@ -200,10 +200,14 @@ namespace b
 		}
 	}
 
-	internal struct LanguageSupport { internal int handle; }
+	// holds the module's GCHandle as an int
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct LanguageSupport { }
 }
 
-internal struct cl { internal int handle; }
+// holds a GCHandle as an int
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct cl { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct _GUID { }
