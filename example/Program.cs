@@ -11,6 +11,32 @@ class Program
             Console.WriteLine("grid fitter: 480 x 640 image of " + grid.image.Length + " bytes");
         }
 
+        // A calibration whose scale grows from 0.01 to 0.036 mm/pixel over zoom 10..36, rotated 0.3 rad.
+        double cos = Math.Cos(0.3), sin = Math.Sin(0.3);
+        double[] start = { 0.01 * cos, -0.01 * sin, 0.01 * sin, 0.01 * cos, 5, -3 };
+        double[] step = { 0.002 * cos, -0.002 * sin, 0.002 * sin, 0.002 * cos, 1, 0.5 };
+        string text = "";
+        for (int j = 0; j < 97; ++j)
+        {
+            text += (j < 96 ? (start[j / 16] + step[j / 16] * (j % 16 - 1)) / 6 : 0).ToString() + ", ";
+        }
+        using (var zoom = new zoomLensCalibration { Parameters = text, SplineMin = 10, SplineSpacing = 2 })
+        {
+            foreach (double z in new[] { 12.0, 30.5 })
+            {
+                double mx = 0, my = 0, px = 0, py = 0;
+                zoom.evaluate(z, 100, 200, ref mx, ref my);
+                zoom.evaluateInverse(z, mx, my, ref px, ref py);
+                Console.WriteLine($"zoom {z}: pixel (100, 200) -> machine ({mx:F6}, {my:F6}) -> pixel ({px:F6}, {py:F6}); nominal scale {zoom.nominalScale(z):F6}");
+            }
+            foreach (double scale in new[] { 0.02, 0.05 })
+            {
+                double actual = 0;
+                double z = zoom.findNominal(scale, ref actual);
+                Console.WriteLine($"scale {scale}: findNominal gives zoom {z:F4} with scale {actual:F6}");
+            }
+        }
+
         new RPSFitter().Dispose();
         new calGridFitter().Dispose();
         new arcPath().Dispose();

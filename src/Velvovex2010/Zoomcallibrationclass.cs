@@ -87,6 +87,19 @@ namespace GalroVan
 
                 return retval;
             }
+            set
+            {
+                string[] numbers = value.Split(new string[] { ", " }, StringSplitOptions.RemoveEmptyEntries);
+
+                release_resources();
+                @params = (double*)NativeMethods.operatorNewArray(776u);
+                for(int j = 0; j < 97; ++j)
+                {
+                    @params[j] = double.Parse(numbers[j]);
+                }
+
+                GC.KeepAlive(this);
+            }
         }
 
         public unsafe void evaluate(double z,double pixelx,double pixely,ref double machinex, ref double machiney)
@@ -249,8 +262,8 @@ namespace GalroVan
 
             double d = 1/(syy*sxx - syx*sxy);
 
-            pixelx = (syy * machinex - syx * machiney)*d;
-            pixely = (sxx * machiney - sxy * machinex)*d;
+            pixelx = (syy * machinex - sxy * machiney)*d;
+            pixely = (sxx * machiney - syx * machinex)*d;
         }
 
         public double nominalScale(double z)
