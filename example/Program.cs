@@ -1,5 +1,6 @@
 using System;
 using GalroVan;
+using Velvovex.GlobalTypes;
 
 class Program
 {
@@ -35,6 +36,25 @@ class Program
                 double z = zoom.findNominal(scale, ref actual);
                 Console.WriteLine($"scale {scale}: findNominal gives zoom {z:F4} with scale {actual:F6}");
             }
+        }
+
+        double[] centre = { 10, -20, 5 };
+        double[] points = new double[3 * 8];
+        using (var plan = new headPathPlan(8, centre, new double[] { 0, 0, 1 }, 12.5, 0.6))
+        {
+            for (int k = 0; k < 8; ++k)
+            {
+                Vector v = plan[k];
+                Console.WriteLine($"alignment point {k}: ({v.x:F4}, {v.y:F4}, {v.z:F4})");
+                points[3 * k] = v.x + 0.03;
+                points[3 * k + 1] = v.y - 0.02;
+                points[3 * k + 2] = v.z + 0.05;
+            }
+        }
+        using (var sphere = new sphereFitter6D(points, 12.5, 8, centre))
+        {
+            CoOrdinate c = sphere.centre, o = sphere.offsetCorrection;
+            Console.WriteLine($"sphere fit of the points shifted by (0.03, -0.02, 0.05): centre ({c.x:F6}, {c.y:F6}, {c.z:F6}), offset correction ({o.x:F6}, {o.y:F6}, {o.z:F6})");
         }
 
         new RPSFitter().Dispose();

@@ -14,6 +14,42 @@ namespace GalroVan
         /// </summary>
         unsafe headPlanner *planner;
 
+        /// <summary>
+        /// Constructor.
+        /// Plans n alignment points on the sphere of that radius about centre, on the ring at angle radians from axis. Should eventually be evaluated by calling Dispose
+        /// </summary>
+        public unsafe headPathPlan(int n, double[] centre, double[] axis, double radius, double angle)
+        {
+            headPlanner* memory = (headPlanner*)NativeMethods.operatorNew(56u);
+            bool constructed = false;
+            headPlanner* created;
+            try
+            {
+                if (memory != null)
+                {
+                    fixed (double* c = centre, a = axis)
+                    {
+                        created = NativeMethods.head_planner_constructor(memory, n, c, a, radius, angle);
+                    }
+                }
+                else
+                {
+                    created = null;
+                }
+                constructed = true;
+            }finally 
+            {
+                if (!constructed)
+                {
+                    NativeMethods.operatorDelete(memory, 56u);
+                }
+            }
+
+            planner = created;
+
+            GC.KeepAlive(this); 
+        }
+
         void destroy()
         {
             release_resources();

@@ -7,6 +7,42 @@ namespace GalroVan
     {
         unsafe sphereFitter* fitter;
 
+        /// <summary>
+        /// Constructor.
+        /// Fits the centre of a sphere of the given radius to n points (x, y, z each), starting from the nominal centre. Should eventually be evaluated by calling Dispose
+        /// </summary>
+        public unsafe sphereFitter6D(double[] points, double radius, int n, double[] nominal)
+        {
+            sphereFitter* memory = (sphereFitter*)NativeMethods.operatorNew(48u);
+            bool constructed = false;
+            sphereFitter* created;
+            try
+            {
+                if (memory != null)
+                {
+                    fixed (double* p = points, c = nominal)
+                    {
+                        created = NativeMethods.sphereConstructor(memory, p, radius, n, c);
+                    }
+                }
+                else
+                {
+                    created = null;
+                }
+                constructed = true;
+            }finally 
+            {
+                if (!constructed)
+                {
+                    NativeMethods.operatorDelete(memory, 48u);
+                }
+            }
+
+            fitter = created;
+
+            GC.KeepAlive(this); 
+        }
+
         void destroy()
         {
             release_resources();

@@ -43,6 +43,49 @@ namespace GalroVan
         {
         }
 
+        /// <summary>
+        /// Plans n alignment points on the sphere of that radius about centre, on the ring at angle radians from axis:
+        /// +0 holds n, +8 the points, x, y, z each.
+        /// </summary>
+        internal static headPlanner* head_planner_constructor(headPlanner* planner, int n, double* centre, double* axis, double radius, double angle)
+        {
+            double* a = stackalloc double[3];
+            double* e = stackalloc double[3];
+            double* u = stackalloc double[3];
+            double* v = stackalloc double[3];
+            double length = Math.Sqrt(axis[0] * axis[0] + axis[1] * axis[1] + axis[2] * axis[2]);
+            int least = 0;
+            for (int j = 0; j < 3; ++j)
+            {
+                a[j] = axis[j] / length;
+                if (Math.Abs(a[j]) < Math.Abs(a[least]))
+                {
+                    least = j;
+                }
+            }
+            e[least] = 1;
+            cross(a, e, u);
+            length = Math.Sqrt(u[0] * u[0] + u[1] * u[1] + u[2] * u[2]);
+            for (int j = 0; j < 3; ++j)
+            {
+                u[j] /= length;
+            }
+            cross(a, u, v);
+
+            double* points = (double*)operatorNewArray((uint)(24 * n));
+            for (int k = 0; k < n; ++k)
+            {
+                double phi = 2 * Math.PI * k / n;
+                for (int j = 0; j < 3; ++j)
+                {
+                    points[3 * k + j] = centre[j] + radius * (Math.Cos(angle) * a[j] + Math.Sin(angle) * (Math.Cos(phi) * u[j] + Math.Sin(phi) * v[j]));
+                }
+            }
+            *(int*)planner = n;
+            *(double**)((nint)planner + 8) = points;
+            return planner;
+        }
+
         internal static double* head_planner_getNextXYZ(headPlanner* planner, int ii)
         {
             return *(double**)((nint)planner + 8) + 3 * ii;
@@ -51,6 +94,62 @@ namespace GalroVan
         internal static void head_planner_destructor(headPlanner* planner)
         {
             operatorDelete(*(double**)((nint)planner + 8), 0u);
+        }
+
+        /// <summary>
+        /// Fits the centre of a sphere of the given radius to n points (x, y, z each) by Gauss-Newton from the nominal centre:
+        /// doubles 0..2 hold the centre, 3..5 the offset correction, centre - nominal.
+        /// </summary>
+        internal static sphereFitter* sphereConstructor(sphereFitter* fitter, double* points, double radius, int n, double* nominal)
+        {
+            double* centre = (double*)fitter;
+            double* matrix = stackalloc double[9];
+            double* gradient = stackalloc double[3];
+            double* unit = stackalloc double[3];
+            double* step = stackalloc double[3];
+            for (int j = 0; j < 3; ++j)
+            {
+                centre[j] = nominal[j];
+            }
+            for (int iteration = 0; iteration < 100; ++iteration)
+            {
+                new Span<double>(matrix, 9).Clear();
+                new Span<double>(gradient, 3).Clear();
+                for (int i = 0; i < n; ++i)
+                {
+                    for (int j = 0; j < 3; ++j)
+                    {
+                        unit[j] = points[3 * i + j] - centre[j];
+                    }
+                    double distance = Math.Sqrt(unit[0] * unit[0] + unit[1] * unit[1] + unit[2] * unit[2]);
+                    for (int r = 0; r < 3; ++r)
+                    {
+                        unit[r] /= distance;
+                        gradient[r] += unit[r] * (distance - radius);
+                    }
+                    for (int r = 0; r < 3; ++r)
+                    {
+                        for (int c = 0; c < 3; ++c)
+                        {
+                            matrix[3 * r + c] += unit[r] * unit[c];
+                        }
+                    }
+                }
+                solveSymmetric(matrix, gradient, step);
+                for (int j = 0; j < 3; ++j)
+                {
+                    centre[j] += step[j];
+                }
+                if (Math.Sqrt(step[0] * step[0] + step[1] * step[1] + step[2] * step[2]) < 1e-12)
+                {
+                    break;
+                }
+            }
+            for (int j = 0; j < 3; ++j)
+            {
+                centre[3 + j] = centre[j] - nominal[j];
+            }
+            return fitter;
         }
 
         internal static double* getCentre(sphereFitter* fitter)
@@ -79,6 +178,29 @@ namespace GalroVan
         internal static void arc_path_finder_destructor(arcPathFinder* finder)
         {
             Module1.destroyArcPathFinder(finder);
+        }
+
+        static void cross(double* a, double* b, double* result)
+        {
+            result[0] = a[1] * b[2] - a[2] * b[1];
+            result[1] = a[2] * b[0] - a[0] * b[2];
+            result[2] = a[0] * b[1] - a[1] * b[0];
+        }
+
+        /// <summary>
+        /// Solves m x = b for a symmetric 3x3 m: the rows of its inverse are the cross products of its columns over its determinant.
+        /// </summary>
+        static void solveSymmetric(double* m, double* b, double* x)
+        {
+            double* adjugate = stackalloc double[9];
+            cross(m + 3, m + 6, adjugate);
+            cross(m + 6, m, adjugate + 3);
+            cross(m, m + 3, adjugate + 6);
+            double determinant = m[0] * adjugate[0] + m[1] * adjugate[1] + m[2] * adjugate[2];
+            for (int r = 0; r < 3; ++r)
+            {
+                x[r] = (adjugate[3 * r] * b[0] + adjugate[3 * r + 1] * b[1] + adjugate[3 * r + 2] * b[2]) / determinant;
+            }
         }
 
         internal static void RPSPointFitterDestructor(RPSPointFitter* fitter)
