@@ -57,6 +57,13 @@ class Program
             Console.WriteLine($"sphere fit of the points shifted by (0.03, -0.02, 0.05): centre ({c.x:F6}, {c.y:F6}, {c.z:F6}), offset correction ({o.x:F6}, {o.y:F6}, {o.z:F6})");
         }
 
+        double[] surface = { 0, 0, 3, 4, 1, -0.5, -3, 2.5, 7.25, 1, -6, -1, 7, 7, -0.5, -2, -1, 4.5 };
+        using (var fit = new bestFitPlane(6, surface))
+        {
+            Plane p = fit.plane;
+            Console.WriteLine($"best-fit plane of 6 points on 2x - y + 2z = 6: {p.a:F6} x + {p.b:F6} y + {p.c:F6} z + {p.d:F6} = 0");
+        }
+
         new RPSFitter().Dispose();
         new calGridFitter().Dispose();
         new arcPath().Dispose();

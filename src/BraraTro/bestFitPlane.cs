@@ -7,6 +7,42 @@ namespace GalroVan
     {
         unsafe bestFitPlaneFitter* fitty;
 
+        /// <summary>
+        /// Constructor.
+        /// Fits the least-squares plane to n points (x, y, z each). Should eventually be evaluated by calling Dispose
+        /// </summary>
+        public unsafe bestFitPlane(int n, double[] points)
+        {
+            bestFitPlaneFitter* memory = (bestFitPlaneFitter*)NativeMethods.operatorNew(256u);
+            bool constructed = false;
+            bestFitPlaneFitter* created;
+            try
+            {
+                if (memory != null)
+                {
+                    fixed (double* p = points)
+                    {
+                        created = NativeMethods.bestFitPlaneFitterConstructor(memory, n, p);
+                    }
+                }
+                else
+                {
+                    created = null;
+                }
+                constructed = true;
+            }finally 
+            {
+                if (!constructed)
+                {
+                    NativeMethods.operatorDelete(memory, 256u);
+                }
+            }
+
+            fitty = created;
+
+            GC.KeepAlive(this); 
+        }
+
         void destroy()
         {
             release_resources();

@@ -170,6 +170,79 @@ namespace GalroVan
             }
         }
 
+        /// <summary>
+        /// Fits the least-squares plane to n points (x, y, z each): doubles 13..15 hold the centroid, 27..29 the unit normal
+        /// (the eigenvector of the smallest eigenvalue of the points' scatter matrix) and 31 d = -normal . centroid.
+        /// </summary>
+        internal static bestFitPlaneFitter* bestFitPlaneFitterConstructor(bestFitPlaneFitter* fitter, int n, double* points)
+        {
+            double* values = (double*)fitter;
+            double* centroid = values + 13;
+            double* scatter = stackalloc double[9];
+            double* vectors = stackalloc double[9];
+            new Span<double>(values, 32).Clear();
+            for (int i = 0; i < n; ++i)
+            {
+                for (int j = 0; j < 3; ++j)
+                {
+                    centroid[j] += points[3 * i + j] / n;
+                }
+            }
+            for (int i = 0; i < n; ++i)
+            {
+                for (int r = 0; r < 3; ++r)
+                {
+                    for (int c = 0; c < 3; ++c)
+                    {
+                        scatter[3 * r + c] += (points[3 * i + r] - centroid[r]) * (points[3 * i + c] - centroid[c]);
+                    }
+                }
+            }
+
+            // Jacobi rotations diagonalise the scatter matrix; the columns of vectors become its eigenvectors.
+            vectors[0] = vectors[4] = vectors[8] = 1;
+            for (int sweep = 0; sweep < 50; ++sweep)
+            {
+                for (int p = 0; p < 2; ++p)
+                {
+                    for (int q = p + 1; q < 3; ++q)
+                    {
+                        if (scatter[3 * p + q] == 0)
+                        {
+                            continue;
+                        }
+                        double theta = (scatter[3 * q + q] - scatter[3 * p + p]) / (2 * scatter[3 * p + q]);
+                        double t = (theta < 0 ? -1 : 1) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
+                        double c = 1 / Math.Sqrt(t * t + 1), s = t * c;
+                        for (int k = 0; k < 3; ++k)
+                        {
+                            rotate(scatter + 3 * k + p, scatter + 3 * k + q, c, s);
+                            rotate(vectors + 3 * k + p, vectors + 3 * k + q, c, s);
+                        }
+                        for (int k = 0; k < 3; ++k)
+                        {
+                            rotate(scatter + 3 * p + k, scatter + 3 * q + k, c, s);
+                        }
+                    }
+                }
+            }
+
+            int smallest = 0;
+            for (int j = 1; j < 3; ++j)
+            {
+                if (scatter[4 * j] < scatter[4 * smallest])
+                {
+                    smallest = j;
+                }
+            }
+            for (int j = 0; j < 3; ++j)
+            {
+                values[27 + j] = vectors[3 * j + smallest];
+                values[31] -= values[27 + j] * centroid[j];
+            }
+            return fitter;
+        }
+
         internal static void arc_path_finder_optimise(arcPathFinder* finder)
         {
             Module1.runArcPathFinder(finder);
@@ -185,6 +258,13 @@ namespace GalroVan
             result[0] = a[1] * b[2] - a[2] * b[1];
             result[1] = a[2] * b[0] - a[0] * b[2];
             result[2] = a[0] * b[1] - a[1] * b[0];
+        }
+
+        static void rotate(double* x, double* y, double c, double s)
+        {
+            double first = *x;
+            *x = c * first - s * *y;
+            *y = s * first + c * *y;
         }
 
         /// <summary>
