@@ -53,7 +53,7 @@ namespace GalroVan
             double* e = stackalloc double[3];
             double* u = stackalloc double[3];
             double* v = stackalloc double[3];
-            double length = Math.Sqrt(axis[0] * axis[0] + axis[1] * axis[1] + axis[2] * axis[2]);
+            double length = norm(axis);
             int least = 0;
             for (int j = 0; j < 3; ++j)
             {
@@ -65,7 +65,7 @@ namespace GalroVan
             }
             e[least] = 1;
             cross(a, e, u);
-            length = Math.Sqrt(u[0] * u[0] + u[1] * u[1] + u[2] * u[2]);
+            length = norm(u);
             for (int j = 0; j < 3; ++j)
             {
                 u[j] /= length;
@@ -121,7 +121,7 @@ namespace GalroVan
                     {
                         unit[j] = points[3 * i + j] - centre[j];
                     }
-                    double distance = Math.Sqrt(unit[0] * unit[0] + unit[1] * unit[1] + unit[2] * unit[2]);
+                    double distance = norm(unit);
                     for (int r = 0; r < 3; ++r)
                     {
                         unit[r] /= distance;
@@ -140,7 +140,7 @@ namespace GalroVan
                 {
                     centre[j] += step[j];
                 }
-                if (Math.Sqrt(step[0] * step[0] + step[1] * step[1] + step[2] * step[2]) < 1e-12)
+                if (norm(step) < 1e-12)
                 {
                     break;
                 }
@@ -258,6 +258,11 @@ namespace GalroVan
             result[0] = a[1] * b[2] - a[2] * b[1];
             result[1] = a[2] * b[0] - a[0] * b[2];
             result[2] = a[0] * b[1] - a[1] * b[0];
+        }
+
+        static double norm(double* v)
+        {
+            return Math.Sqrt(v[0] * v[0] + v[1] * v[1] + v[2] * v[2]);
         }
 
         static void rotate(double* x, double* y, double c, double s)
