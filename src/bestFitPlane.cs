@@ -5,7 +5,7 @@ namespace GalroVan
 {
     public class bestFitPlane: IDisposable
     {
-        unsafe bestFitPlaneFitter* fitty;
+        unsafe bestFitPlaneFitter* fitter;
 
         /// <summary>
         /// Constructor.
@@ -38,7 +38,7 @@ namespace GalroVan
                 }
             }
 
-            fitty = created;
+            fitter = created;
 
             GC.KeepAlive(this); 
         }
@@ -51,11 +51,11 @@ namespace GalroVan
         unsafe void release_resources()
         {
             {
-                bestFitPlaneFitter* local = fitty;
+                bestFitPlaneFitter* local = fitter;
                 if (local != null)
                 {
                     NativeMethods.operatorDelete(local, 256u);
-                    fitty = null;
+                    fitter = null;
                 }
             }
             GC.KeepAlive(this); 
@@ -66,7 +66,7 @@ namespace GalroVan
         {
             get
             {
-                double* values = (double*)fitty;
+                double* values = (double*)fitter;
                 Plane p = new Plane(values[27],values[28],values[29],values[31]);
                 GC.KeepAlive(this); 
 

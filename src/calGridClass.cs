@@ -4,7 +4,7 @@ namespace GalroVan
 {
     public class calGridFitter : IDisposable
     {
-        unsafe calGridEvaluator* fitty;
+        unsafe calGridEvaluator* fitter;
 
         void destroy()
         {
@@ -14,12 +14,12 @@ namespace GalroVan
         unsafe void release_resources()
         {
             {
-                calGridEvaluator* local = fitty;
+                calGridEvaluator* local = fitter;
                 if (local != null)
                 {
                     NativeMethods.calGridEvaluatorDestructor(local);
                     NativeMethods.operatorDelete(local, 80u);
-                    fitty = null;
+                    fitter = null;
                 }
             }
             GC.KeepAlive(this); 

@@ -10,8 +10,8 @@ namespace GalroVan
         /// <summary>
         /// Encapsulate grid fitter
         /// </summary>
-        unsafe gridFitter* fitty;
-        byte[] mu;
+        unsafe gridFitter* fitter;
+        byte[] imageBytes;
         int rows, cols;
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace GalroVan
                 }
             }
 
-            fitty = created;
+            fitter = created;
             rows = r;
             cols = c;
 
@@ -51,11 +51,11 @@ namespace GalroVan
 
         public byte[] image
         {
-            get { return mu; }
-            set { mu = value; }
+            get { return imageBytes; }
+            set { imageBytes = value; }
         }
 
-        void releaseImage()
+        void destroy()
         {
              releaseResources();
         }
@@ -63,12 +63,12 @@ namespace GalroVan
         unsafe void releaseResources()
         {
             {
-                gridFitter* local = fitty;
+                gridFitter* local = fitter;
                 if (local != null)
                 {
                     NativeMethods.gridFitterDestructor(local);
                     NativeMethods.operatorDelete(local, 128u);
-                    fitty = null;
+                    fitter = null;
                 }
             }
 

@@ -6,7 +6,7 @@ public class GridFitterTests
 {
     static unsafe int* Block(cppGridFitter fitter)
     {
-        object field = typeof(cppGridFitter).GetField("fitty", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fitter);
+        object field = typeof(cppGridFitter).GetField("fitter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fitter);
         return (int*)Pointer.Unbox(field);
     }
 
