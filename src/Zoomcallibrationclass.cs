@@ -79,10 +79,7 @@ namespace GalroVan
 
                 for(int j = 0; j < 97; ++j)
                 {
-                double s2 = @params[j];
-                string sxx = s2.ToString() + ", ";
-
-                retval += sxx;
+                    retval += @params[j].ToString() + ", ";
                 }
 
                 return retval;
@@ -314,7 +311,7 @@ namespace GalroVan
             while(lerr > 1e-6)
             {
                 double t = lerr/(maxScale-minScale);
-                double zz = (1.0f-t)*minz +t*maxz;
+                double zz = (1.0-t)*minz +t*maxz;
                 double s = nominalScale(zz);
 
                 if(desiredScale < s)
