@@ -8,38 +8,38 @@ internal partial class Module1
 {
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
-	internal static bool ee, el, ec, ei;
-	internal static int ef;
-	internal static unsafe delegate*<void>* ev;
-	internal static unsafe delegate*<void>* fb;
-	internal static uint ew;
+	internal static bool initializedPerProcess, initializedNative, initializedVtables, initializedNativeFromCCtor;
+	internal static int initializedDomains;
+	internal static unsafe delegate*<void>* __onexitbegin_m;
+	internal static unsafe delegate*<void>* __onexitend_m;
+	internal static uint __exit_list_size;
 
-	internal unsafe static void ln(object value)
+	internal unsafe static void constructLock(object value)
 	{
 		lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 	}
 
-	internal unsafe static object lo()
+	internal unsafe static object getLockObject()
 	{
 		return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
 	}
 
-	internal unsafe static void lp()
+	internal unsafe static void destructLock()
 	{
 		GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
 		lockHandle = null;
 	}
 
-	internal static bool kg() { return false; }
+	internal static bool hasPerProcess() { return false; }
 
-	internal static bool kh() { return false; }
+	internal static bool hasNative() { return false; }
 
-	internal static void kk()
+	internal static void initializeExitList()
 	{
 		_initatexit_m();
 	}
 
-	internal unsafe static void ky(b.LanguageSupport* languageSupport)
+	internal unsafe static void initializeLanguageSupport(b.LanguageSupport* languageSupport)
 	{
 		initializeDefaultDomain(languageSupport);
 		registerUnloadEvents(languageSupport);
@@ -47,7 +47,7 @@ internal partial class Module1
 
 	internal unsafe static void _exit_callback()
 	{
-		runExitList(ev, fb);
+		runExitList(__onexitbegin_m, __onexitend_m);
 	}
 
 	internal unsafe static void _app_exit_callback()
@@ -69,38 +69,38 @@ internal partial class Module1
 		}
 	}
 
-	internal static void lb()
+	internal static void uninitializeDefaultDomain()
 	{
 		_exit_callback();
 	}
 
-	internal unsafe static void he(std.ah* c)
+	internal unsafe static void releaseVector(std.ah* c)
 	{
-		hs((std.bj*)c);
+		releaseVector((std.bj*)c);
 	}
 
-	internal unsafe static void hs(std.bj* c)
+	internal unsafe static void releaseVector(std.bj* c)
 	{
 		uint first = *(uint*)c;
 		if (first != 0)
 		{
-			hs(first);
+			freeAddress(first);
 			constructEmpty(c);
 		}
 	}
 
-	internal unsafe static void hc(std.aq* c)
+	internal unsafe static void releaseVector(std.aq* c)
 	{
 		destroyRange(c, (RPSPoint*)*(uint*)c, (RPSPoint*)*(uint*)((nint)c + 4));
-		hs((std.bj*)c);
+		releaseVector((std.bj*)c);
 	}
 
-	internal unsafe static void hs(uint address)
+	internal unsafe static void freeAddress(uint address)
 	{
 		freeMemory((void*)address);
 	}
 
-	internal unsafe static void ih(RPSPoint* to, RPSPoint* from)
+	internal unsafe static void copyRPSPoint(RPSPoint* to, RPSPoint* from)
 	{
 		Buffer.MemoryCopy(from, to, 64, 64);
 		std.bj* buffer = constructEmpty((std.bj*)((nint)to + 64));
@@ -113,41 +113,41 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ic(std.aq* c, uint where, RPSPoint* val)
+	internal unsafe static void growAndPushBack(std.aq* c, uint where, RPSPoint* val)
 	{
 		uint first = *(uint*)c;
 		uint size = (where - first) / 80 + 1;
 		uint capacity = calculateGrowth(c, size);
 		RPSPoint* points = allocateRPSPoints((std.bf*)c, capacity);
 		memmove(points, (void*)first, where - first);
-		ih((RPSPoint*)((nint)points + (where - first)), val);
+		copyRPSPoint((RPSPoint*)((nint)points + (where - first)), val);
 		if (first != 0)
 		{
-			hs(first);
+			freeAddress(first);
 		}
 		*(uint*)c = (uint)points;
 		*(uint*)((nint)c + 4) = (uint)points + size * 80;
 		*(uint*)((nint)c + 8) = (uint)points + capacity * 80;
 	}
 
-	internal unsafe static void ja(std.bj* c, uint _Newsize, uint* _Val)
+	internal unsafe static void growAndResize(std.bj* c, uint _Newsize, uint* _Val)
 	{
 		uint* first = (uint*)*(uint*)c;
 		uint* last = (uint*)*(uint*)((nint)c + 4);
 		uint capacity = calculateGrowth(c, _Newsize);
 		uint* data = allocateUInts((std.bm*)c, capacity);
 		uint* end = moveUInts(first, last, data, (std.bm*)c);
-		jc(end, _Newsize - (uint)(last - first), _Val, (std.bm*)c);
+		fillUInts(end, _Newsize - (uint)(last - first), _Val, (std.bm*)c);
 		if (first != null)
 		{
-			hs((uint)first);
+			freeAddress((uint)first);
 		}
 		*(uint*)c = (uint)data;
 		*(uint*)((nint)c + 4) = (uint)(data + _Newsize);
 		*(uint*)((nint)c + 8) = (uint)(data + capacity);
 	}
 
-	internal unsafe static uint* jc(uint* _Dest, uint _Count, uint* _Val, std.bm* _Al)
+	internal unsafe static uint* fillUInts(uint* _Dest, uint _Count, uint* _Val, std.bm* _Al)
 	{
 		for (uint i = 0; i < _Count; i++)
 		{
@@ -156,12 +156,12 @@ internal partial class Module1
 		return _Dest;
 	}
 
-	internal unsafe static void hh(TooN.av* c)
+	internal unsafe static void zeroValues(TooN.av* c)
 	{
 		zeroMatrix3x3(null, (TooN.ap*)c);
 	}
 
-	internal static void fk()
+	internal static void throwVectorTooLong()
 	{
 		throw new InvalidOperationException("vector too long");
 	}

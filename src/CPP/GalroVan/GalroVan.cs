@@ -111,7 +111,7 @@ internal partial class Module1
 	internal unsafe static void setLock(object value)
 	{
 		lockHandle = null;
-		ln(value);
+		constructLock(value);
 	}
 
 	[DebuggerStepThrough]
@@ -119,7 +119,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static bool hasLock()
 	{
-		return lo() != null;
+		return getLockObject() != null;
 	}
 
 	[SecurityCritical]
@@ -141,7 +141,7 @@ internal partial class Module1
 		lockCount--;
 		if (lockCount == 0)
 		{
-			lp();
+			destructLock();
 		}
 	}
 
@@ -171,9 +171,9 @@ internal partial class Module1
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			void* value = EncodePointer(intPtr.ToPointer());
-			ev = (delegate*<void>*)value;
-			fb = ev;
-			ew = 32u;
+			__onexitbegin_m = (delegate*<void>*)value;
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32u;
 			result = 1;
 		}
 		return result;
@@ -437,7 +437,7 @@ internal partial class Module1
 		std.ah* owner = *(std.ah**)((nint)c + 16);
 		if (owner != null)
 		{
-			he(owner);
+			releaseVector(owner);
 			delete(owner, 12u);
 		}
 	}
@@ -472,7 +472,7 @@ internal partial class Module1
 	internal unsafe static void destroyRPSPoint(RPSPoint* c)
 	{
 		std.an* nativeString = (std.an*)((nint)c + 64);
-		hs((std.bj*)nativeString);
+		releaseVector((std.bj*)nativeString);
 	}
 
 	internal unsafe static void pushBackRPSPoint(std.aq* c, RPSPoint* d)
@@ -481,23 +481,23 @@ internal partial class Module1
 		uint num = (uint)*last;
 		if (num != *(uint*)((nint)c + 8))
 		{
-			ih(*last, d);
+			copyRPSPoint(*last, d);
 			*last = (RPSPoint*)((nint)(*last) + 80);
 		}
 		else
 		{
-			ic(c, num, d);
+			growAndPushBack(c, num, d);
 		}
 	}
 
 	internal unsafe static void destroyRPSPointVector(std.aq* c)
 	{
-		hc(c);
+		releaseVector(c);
 	}
 
 	internal unsafe static void destroyNativeString(std.an* c)
 	{
-		hs((std.bj*)c);
+		releaseVector((std.bj*)c);
 	}
 
 	internal unsafe static TooN.au* getRow(TooN.Internal.ag* c, TooN.au* d, int r)
@@ -523,7 +523,7 @@ internal partial class Module1
 	internal unsafe static TooN.av* constructWithSize(TooN.av* c, int size)
 	{
 		*(int*)((nint)c + 192) = -1;
-		hh(c);
+		zeroValues(c);
 		return c;
 	}
 
@@ -566,7 +566,7 @@ internal partial class Module1
 			do
 			{
 				std.an* nativeString = (std.an*)((nint)ptr + 64);
-				hs((std.bj*)nativeString);
+				releaseVector((std.bj*)nativeString);
 				ptr = (RPSPoint*)((nint)ptr + 80);
 			}
 			while (ptr != _Last);
@@ -575,7 +575,7 @@ internal partial class Module1
 
 	internal unsafe static void destroyBuffer(std.bj* c)
 	{
-		hs(c);
+		releaseVector(c);
 	}
 
 	internal unsafe static std.bj* moveConstruct(std.bj* c, std.bj* _Right)
@@ -614,7 +614,7 @@ internal partial class Module1
 		uint num = *(uint*)c;
 		if (num != 0)
 		{
-			hs(num);
+			freeAddress(num);
 		}
 	}
 
@@ -667,7 +667,7 @@ internal partial class Module1
 	{
 		if (_Count > 1073741823)
 		{
-			fk();
+			throwVectorTooLong();
 		}
 		uint num = _Count * 4;
 		void* result;
@@ -700,11 +700,11 @@ internal partial class Module1
 			if (_Newsize <= (uint)(*(int*)((nint)c + 8) - first >> 2))
 			{
 				uint* second = (uint*)last;
-				*(int*)((nint)c + 4) = (int)jc(second, _Newsize - num, _Val, (std.bm*)c);
+				*(int*)((nint)c + 4) = (int)fillUInts(second, _Newsize - num, _Val, (std.bm*)c);
 			}
 			else
 			{
-				ja(c, _Newsize, _Val);
+				growAndResize(c, _Newsize, _Val);
 			}
 		}
 	}
@@ -725,7 +725,7 @@ internal partial class Module1
 	{
 		if (_Count > 53687091)
 		{
-			fk();
+			throwVectorTooLong();
 		}
 		uint num = _Count * 80;
 		void* result;
@@ -829,7 +829,7 @@ internal partial class Module1
 		uint num = _Bytes + 35;
 		if (num <= _Bytes)
 		{
-			fk();
+			throwVectorTooLong();
 		}
 		uint num2 = (uint)@new(num);
 		if (num2 != 0)
@@ -851,7 +851,7 @@ internal partial class Module1
 			do
 			{
 				std.an* nativeString = (std.an*)((nint)ptr + 64);
-				hs((std.bj*)nativeString);
+				releaseVector((std.bj*)nativeString);
 				ptr = (RPSPoint*)((nint)ptr + 80);
 			}
 			while (ptr != second);
@@ -965,13 +965,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool shouldInitializeNative()
 	{
-		return (kg() && !ee) || (kh() && !el && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
+		return (hasPerProcess() && !initializedPerProcess) || (hasNative() && !initializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool isProcessInitialized()
 	{
-		return ec;
+		return initializedVtables;
 	}
 
 	internal static void resetInitialized()
@@ -1013,7 +1013,7 @@ internal partial class Module1
 	internal unsafe static void initializeDefaultDomain(b.LanguageSupport* languageSupport)
 	{
 		setHandleString((cl*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		kk();
+		initializeExitList();
 	}
 
 	[SecurityCritical]
@@ -1034,14 +1034,14 @@ internal partial class Module1
 	internal unsafe static int processExit(void* cookie)
 	{
 		_exit_callback();
-		ee = false;
-		if (ei)
+		initializedPerProcess = false;
+		if (initializedNativeFromCCtor)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-			ei = false;
+			initializedNativeFromCCtor = false;
 		}
-		el = false;
+		initializedNative = false;
 		return 0;
 	}
 
@@ -1052,11 +1052,11 @@ internal partial class Module1
 	{
 		if ((initialized != 0) && (Interlocked.Exchange(ref uninitialized, 1) == 0))
 		{
-			bool num = Interlocked.Decrement(ref ef) == 0;
+			bool num = Interlocked.Decrement(ref initializedDomains) == 0;
 			runAppExitCallbacks();
 			if (num)
 			{
-				lb();
+				uninitializeDefaultDomain();
 			}
 		}
 	}
@@ -1068,11 +1068,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref ef) == 0;
+			bool flag = Interlocked.Decrement(ref initializedDomains) == 0;
 			runAppExitCallbacks();
 			if (flag)
 			{
-				lb();
+				uninitializeDefaultDomain();
 			}
 		}
 		catch (Exception nestedException)
@@ -1114,10 +1114,10 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref ef);
+				Interlocked.Increment(ref initializedDomains);
 				flag = true;
 			}
-			ky(languageSupport);
+			initializeLanguageSupport(languageSupport);
 		}
 		catch (Exception ex)
 		{
