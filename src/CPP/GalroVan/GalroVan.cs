@@ -165,9 +165,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (initializeLock() == flag)
+		if (initializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			void* value = EncodePointer(intPtr.ToPointer());
@@ -183,8 +182,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (initializeLock() == flag)
+		if (initializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			void* value = EncodePointer(intPtr.ToPointer());
@@ -603,10 +601,8 @@ internal partial class Module1
 	internal unsafe static void addToDiagonal(TooN.av* c, double val)
 	{
 		*(double*)c += val;
-		double* ptr = (double*)((nint)c + 32);
-		*ptr += val;
-		double* ptr2 = (double*)((nint)c + 64);
-		*ptr2 += val;
+		*(double*)((nint)c + 32) += val;
+		*(double*)((nint)c + 64) += val;
 	}
 
 	internal unsafe static void destroyIfAllocated(std.bl* c)
@@ -789,7 +785,7 @@ internal partial class Module1
 		*(double*)m = *(double*)c;
 		*(double*)((nint)m + 8) = *(double*)((nint)c + 8);
 		*(double*)((nint)m + 16) = *(double*)((nint)c + 16);
-		*(double*)((nint)m + 24) = *(double*)((nint)c + 16 + 8);
+		*(double*)((nint)m + 24) = *(double*)((nint)c + 24);
 	}
 
 	internal unsafe static TooN.bn* slice(TooN.Internal.bc* c, TooN.bn* d, int start, int length)
@@ -950,8 +946,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static Guid toGuid(_GUID* guid)
 	{
-		Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-		return result;
+		return new Guid(*(uint*)guid, *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
 	}
 
 	[SecuritySafeCritical]
@@ -1048,13 +1043,13 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[PrePrepareMethod]
 	[SecurityCritical]
-	internal static void domainUnload(object A_0, EventArgs A_1)
+	internal static void domainUnload(object sender, EventArgs e)
 	{
 		if ((initialized != 0) && (Interlocked.Exchange(ref uninitialized, 1) == 0))
 		{
-			bool num = Interlocked.Decrement(ref initializedDomains) == 0;
+			bool lastDomain = Interlocked.Decrement(ref initializedDomains) == 0;
 			runAppExitCallbacks();
-			if (num)
+			if (lastDomain)
 			{
 				uninitializeDefaultDomain();
 			}
@@ -1068,9 +1063,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref initializedDomains) == 0;
+			bool lastDomain = Interlocked.Decrement(ref initializedDomains) == 0;
 			runAppExitCallbacks();
-			if (flag)
+			if (lastDomain)
 			{
 				uninitializeDefaultDomain();
 			}
@@ -1103,7 +1098,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void initializeModule(b.LanguageSupport* languageSupport)
 	{
-		bool flag = false;
+		bool domainCounted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -1115,13 +1110,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref initializedDomains);
-				flag = true;
+				domainCounted = true;
 			}
 			initializeLanguageSupport(languageSupport);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (domainCounted)
 			{
 				cleanupAfterLoadFailure(languageSupport, ex);
 			}
@@ -1129,7 +1124,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (domainCounted)
 			{
 				cleanupAfterLoadFailure(languageSupport, null);
 			}
