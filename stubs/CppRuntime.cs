@@ -39,7 +39,7 @@ internal partial class Module1
 		_initatexit_m();
 	}
 
-	internal unsafe static void initializeLanguageSupport(b.LanguageSupport* languageSupport)
+	internal unsafe static void initializeLanguageSupport(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
 		initializeDefaultDomain(languageSupport);
 		registerUnloadEvents(languageSupport);
@@ -167,7 +167,7 @@ internal partial class Module1
 	}
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal enum Progress { NotStarted }
 
@@ -207,7 +207,7 @@ namespace b
 
 // holds a GCHandle as an int
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct cl { }
+internal struct gcroot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct _GUID { }

@@ -11,25 +11,25 @@ using Velvovex.GlobalTypes;
 internal partial class Module1
 {
 	[FixedAddressValueType]
-	internal static b.Progress vtablesProgress;
+	internal static CrtImplementationDetails.Progress vtablesProgress;
 
 	[FixedAddressValueType]
 	internal static int uninitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress nativeProgress;
+	internal static CrtImplementationDetails.Progress nativeProgress;
 
 	[FixedAddressValueType]
 	internal static int initialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress perProcessProgress;
+	internal static CrtImplementationDetails.Progress perProcessProgress;
 
 	[FixedAddressValueType]
 	internal static bool isDefaultDomain;
 
 	[FixedAddressValueType]
-	internal static b.Progress perAppDomainProgress;
+	internal static CrtImplementationDetails.Progress perAppDomainProgress;
 
 	[FixedAddressValueType]
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
@@ -58,7 +58,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string getHandleString(cl* root)
+	internal unsafe static string getHandleString(gcroot* root)
 	{
 		IntPtr handle = new IntPtr(*(int*)root);
 		GCHandle gCHandle = GCHandle.FromIntPtr(handle);
@@ -67,7 +67,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static cl* setHandleString(cl* root, string t)
+	internal unsafe static gcroot* setHandleString(gcroot* root, string t)
 	{
 		IntPtr handle = new IntPtr(*(int*)root);
 		GCHandle gCHandle = GCHandle.FromIntPtr(handle);
@@ -77,7 +77,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void freeHandle(cl* root)
+	internal unsafe static void freeHandle(gcroot* root)
 	{
 		IntPtr handle = new IntPtr(*(int*)root);
 		GCHandle gCHandle = GCHandle.FromIntPtr(handle);
@@ -87,7 +87,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static cl* allocateHandle(cl* root)
+	internal unsafe static gcroot* allocateHandle(gcroot* root)
 	{
 		IntPtr value = GCHandle.ToIntPtr(GCHandle.Alloc(null));
 		*(int*)root = (int)value.ToPointer();
@@ -196,7 +196,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle getThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]
@@ -925,22 +925,22 @@ internal partial class Module1
 
 	internal static void throwNestedLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void throwModuleLoadException(string errorMessage)
 	{
-		throw new b.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 
 	internal static void throwModuleLoadException(string errorMessage, Exception innerException)
 	{
-		throw new b.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void registerModuleUninitializer(EventHandler handler)
 	{
-		b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[SecuritySafeCritical]
@@ -986,36 +986,36 @@ internal partial class Module1
 
 	internal static void resetPerAppDomainProgress()
 	{
-		perAppDomainProgress = b.Progress.NotStarted;
+		perAppDomainProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void resetPerProcessProgress()
 	{
-		perProcessProgress = b.Progress.NotStarted;
+		perProcessProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void resetVtablesProgress()
 	{
-		vtablesProgress = b.Progress.NotStarted;
+		vtablesProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	internal static void resetNativeProgress()
 	{
-		nativeProgress = b.Progress.NotStarted;
+		nativeProgress = CrtImplementationDetails.Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static void initializeDefaultDomain(b.LanguageSupport* languageSupport)
+	internal unsafe static void initializeDefaultDomain(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
-		setHandleString((cl*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		setHandleString((gcroot*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		initializeExitList();
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void registerUnloadEvents(b.LanguageSupport* languageSupport)
+	internal unsafe static void registerUnloadEvents(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
-		setHandleString((cl*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
+		setHandleString((gcroot*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
 		registerModuleUninitializer(domainUnload);
 	}
 
@@ -1059,7 +1059,7 @@ internal partial class Module1
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void cleanupAfterLoadFailure(b.LanguageSupport* languageSupport, Exception innerException)
+	internal unsafe static void cleanupAfterLoadFailure(CrtImplementationDetails.LanguageSupport* languageSupport, Exception innerException)
 	{
 		try
 		{
@@ -1081,28 +1081,28 @@ internal partial class Module1
 	}
 
 	[SecurityCritical]
-	internal unsafe static b.LanguageSupport* constructLanguageSupport(b.LanguageSupport* languageSupport)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* constructLanguageSupport(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
-		allocateHandle((cl*)languageSupport);
+		allocateHandle((gcroot*)languageSupport);
 		return languageSupport;
 	}
 
 	[SecurityCritical]
-	internal unsafe static void destroyLanguageSupport(b.LanguageSupport* languageSupport)
+	internal unsafe static void destroyLanguageSupport(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
-		freeHandle((cl*)languageSupport);
+		freeHandle((gcroot*)languageSupport);
 	}
 
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void initializeModule(b.LanguageSupport* languageSupport)
+	internal unsafe static void initializeModule(CrtImplementationDetails.LanguageSupport* languageSupport)
 	{
 		bool domainCounted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			setHandleString((cl*)languageSupport, "The C++ module failed to load.\n");
+			setHandleString((gcroot*)languageSupport, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -1120,7 +1120,7 @@ internal partial class Module1
 			{
 				cleanupAfterLoadFailure(languageSupport, ex);
 			}
-			throwModuleLoadException(getHandleString((cl*)languageSupport), ex);
+			throwModuleLoadException(getHandleString((gcroot*)languageSupport), ex);
 		}
 		catch
 		{
@@ -1128,7 +1128,7 @@ internal partial class Module1
 			{
 				cleanupAfterLoadFailure(languageSupport, null);
 			}
-			throwModuleLoadException(getHandleString((cl*)languageSupport), null);
+			throwModuleLoadException(getHandleString((gcroot*)languageSupport), null);
 		}
 	}
 }
