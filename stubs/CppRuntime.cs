@@ -76,10 +76,10 @@ internal partial class Module1
 
 	internal unsafe static void releaseVector(std.ah* c)
 	{
-		releaseVector((std.bj*)c);
+		releaseVector((std.UIntVector*)c);
 	}
 
-	internal unsafe static void releaseVector(std.bj* c)
+	internal unsafe static void releaseVector(std.UIntVector* c)
 	{
 		uint first = *(uint*)c;
 		if (first != 0)
@@ -89,10 +89,10 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void releaseVector(std.aq* c)
+	internal unsafe static void releaseVector(std.RPSPointVector* c)
 	{
 		destroyRange(c, (RPSPoint*)*(uint*)c, (RPSPoint*)*(uint*)((nint)c + 4));
-		releaseVector((std.bj*)c);
+		releaseVector((std.UIntVector*)c);
 	}
 
 	internal unsafe static void freeAddress(uint address)
@@ -103,22 +103,22 @@ internal partial class Module1
 	internal unsafe static void copyRPSPoint(RPSPoint* to, RPSPoint* from)
 	{
 		Buffer.MemoryCopy(from, to, 64, 64);
-		std.bj* buffer = constructEmpty((std.bj*)((nint)to + 64));
+		std.UIntVector* buffer = constructEmpty((std.UIntVector*)((nint)to + 64));
 		uint* first = (uint*)*(uint*)((nint)from + 64);
 		uint* last = (uint*)*(uint*)((nint)from + 68);
 		if (first != last)
 		{
 			allocateBuffer(buffer, (uint)(last - first));
-			*(uint*)((nint)buffer + 4) = (uint)copyUInts(first, last, (uint*)*(uint*)buffer, (std.bm*)buffer);
+			*(uint*)((nint)buffer + 4) = (uint)copyUInts(first, last, (uint*)*(uint*)buffer, (std.UIntAllocator*)buffer);
 		}
 	}
 
-	internal unsafe static void growAndPushBack(std.aq* c, uint where, RPSPoint* val)
+	internal unsafe static void growAndPushBack(std.RPSPointVector* c, uint where, RPSPoint* val)
 	{
 		uint first = *(uint*)c;
 		uint size = (where - first) / 80 + 1;
 		uint capacity = calculateGrowth(c, size);
-		RPSPoint* points = allocateRPSPoints((std.bf*)c, capacity);
+		RPSPoint* points = allocateRPSPoints((std.RPSPointAllocator*)c, capacity);
 		memmove(points, (void*)first, where - first);
 		copyRPSPoint((RPSPoint*)((nint)points + (where - first)), val);
 		if (first != 0)
@@ -130,14 +130,14 @@ internal partial class Module1
 		*(uint*)((nint)c + 8) = (uint)points + capacity * 80;
 	}
 
-	internal unsafe static void growAndResize(std.bj* c, uint _Newsize, uint* _Val)
+	internal unsafe static void growAndResize(std.UIntVector* c, uint _Newsize, uint* _Val)
 	{
 		uint* first = (uint*)*(uint*)c;
 		uint* last = (uint*)*(uint*)((nint)c + 4);
 		uint capacity = calculateGrowth(c, _Newsize);
-		uint* data = allocateUInts((std.bm*)c, capacity);
-		uint* end = moveUInts(first, last, data, (std.bm*)c);
-		fillUInts(end, _Newsize - (uint)(last - first), _Val, (std.bm*)c);
+		uint* data = allocateUInts((std.UIntAllocator*)c, capacity);
+		uint* end = moveUInts(first, last, data, (std.UIntAllocator*)c);
+		fillUInts(end, _Newsize - (uint)(last - first), _Val, (std.UIntAllocator*)c);
 		if (first != null)
 		{
 			freeAddress((uint)first);
@@ -147,7 +147,7 @@ internal partial class Module1
 		*(uint*)((nint)c + 8) = (uint)(data + capacity);
 	}
 
-	internal unsafe static uint* fillUInts(uint* _Dest, uint _Count, uint* _Val, std.bm* _Al)
+	internal unsafe static uint* fillUInts(uint* _Dest, uint _Count, uint* _Val, std.UIntAllocator* _Al)
 	{
 		for (uint i = 0; i < _Count; i++)
 		{
@@ -158,7 +158,7 @@ internal partial class Module1
 
 	internal unsafe static void zeroValues(TooN.av* c)
 	{
-		zeroMatrix3x3(null, (TooN.ap*)c);
+		zeroMatrix3x3(null, (TooN.Matrix3x3*)c);
 	}
 
 	internal static void throwVectorTooLong()
@@ -221,16 +221,17 @@ internal enum __scrt_native_startup_state { uninitialized, initializing, initial
 
 namespace std
 {
-	internal struct ah { } internal struct an { } internal struct aq { } internal struct bf { } internal struct bj { }
-	internal struct bl { } internal struct bm { } internal struct bw { } internal struct bz { } internal struct k { }
+	internal struct ah { } internal struct NativeString { } internal struct RPSPointVector { } internal struct RPSPointAllocator { }
+	internal struct UIntVector { } internal struct bl { } internal struct UIntAllocator { } internal struct bw { } internal struct bz { }
+	internal struct BitIterator { }
 }
 
 namespace TooN
 {
 	internal struct w { } internal struct af { } internal struct ai { } internal struct ak { } internal struct al { }
-	internal struct am { } internal struct ap { } internal struct au { } internal struct av { } internal struct aw { }
-	internal struct j { } internal struct q { } internal struct u { } internal struct ae { } internal struct bh { }
-	internal struct bn { } internal struct bs { } internal struct bt { } internal struct br { }
+	internal struct am { } internal struct Matrix3x3 { } internal struct au { } internal struct av { } internal struct aw { }
+	internal struct Vector3 { } internal struct q { } internal struct u { } internal struct Matrix2x2 { } internal struct LU3 { }
+	internal struct VectorSlice { } internal struct bs { } internal struct bt { } internal struct br { }
 }
 
 namespace TooN.Internal

@@ -469,11 +469,11 @@ internal partial class Module1
 
 	internal unsafe static void destroyRPSPoint(RPSPoint* c)
 	{
-		std.an* nativeString = (std.an*)((nint)c + 64);
-		releaseVector((std.bj*)nativeString);
+		std.NativeString* nativeString = (std.NativeString*)((nint)c + 64);
+		releaseVector((std.UIntVector*)nativeString);
 	}
 
-	internal unsafe static void pushBackRPSPoint(std.aq* c, RPSPoint* d)
+	internal unsafe static void pushBackRPSPoint(std.RPSPointVector* c, RPSPoint* d)
 	{
 		RPSPoint** last = (RPSPoint**)((nint)c + 4);
 		uint num = (uint)*last;
@@ -488,14 +488,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void destroyRPSPointVector(std.aq* c)
+	internal unsafe static void destroyRPSPointVector(std.RPSPointVector* c)
 	{
 		releaseVector(c);
 	}
 
-	internal unsafe static void destroyNativeString(std.an* c)
+	internal unsafe static void destroyNativeString(std.NativeString* c)
 	{
-		releaseVector((std.bj*)c);
+		releaseVector((std.UIntVector*)c);
 	}
 
 	internal unsafe static TooN.au* getRow(TooN.Internal.ag* c, TooN.au* d, int r)
@@ -504,7 +504,7 @@ internal partial class Module1
 		return d;
 	}
 
-	internal unsafe static TooN.ap* copyMatrix3x3(TooN.ap* c, TooN.ap* from)
+	internal unsafe static TooN.Matrix3x3* copyMatrix3x3(TooN.Matrix3x3* c, TooN.Matrix3x3* from)
 	{
 		*(double*)c = *(double*)from;
 		*(double*)((nint)c + 8) = *(double*)((nint)from + 8);
@@ -556,27 +556,27 @@ internal partial class Module1
 		return c;
 	}
 
-	internal unsafe static void destroyRange(std.aq* c, RPSPoint* _First, RPSPoint* _Last)
+	internal unsafe static void destroyRange(std.RPSPointVector* c, RPSPoint* _First, RPSPoint* _Last)
 	{
 		RPSPoint* ptr = _First;
 		if (ptr != _Last)
 		{
 			do
 			{
-				std.an* nativeString = (std.an*)((nint)ptr + 64);
-				releaseVector((std.bj*)nativeString);
+				std.NativeString* nativeString = (std.NativeString*)((nint)ptr + 64);
+				releaseVector((std.UIntVector*)nativeString);
 				ptr = (RPSPoint*)((nint)ptr + 80);
 			}
 			while (ptr != _Last);
 		}
 	}
 
-	internal unsafe static void destroyBuffer(std.bj* c)
+	internal unsafe static void destroyBuffer(std.UIntVector* c)
 	{
 		releaseVector(c);
 	}
 
-	internal unsafe static std.bj* moveConstruct(std.bj* c, std.bj* _Right)
+	internal unsafe static std.UIntVector* moveConstruct(std.UIntVector* c, std.UIntVector* _Right)
 	{
 		uint num = *(uint*)((nint)_Right + 8);
 		*(uint*)((nint)_Right + 8) = 0u;
@@ -590,7 +590,7 @@ internal partial class Module1
 		return c;
 	}
 
-	internal unsafe static std.bj* constructEmpty(std.bj* c)
+	internal unsafe static std.UIntVector* constructEmpty(std.UIntVector* c)
 	{
 		*(uint*)c = 0u;
 		*(uint*)((nint)c + 4) = 0u;
@@ -614,14 +614,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static std.bm* getAllocator(std.bj* c)
+	internal unsafe static std.UIntAllocator* getAllocator(std.UIntVector* c)
 	{
-		return (std.bm*)c;
+		return (std.UIntAllocator*)c;
 	}
 
-	internal unsafe static void allocateBuffer(std.bj* c, uint _Newcapacity)
+	internal unsafe static void allocateBuffer(std.UIntVector* c, uint _Newcapacity)
 	{
-		uint* ptr = allocateUInts((std.bm*)c, _Newcapacity);
+		uint* ptr = allocateUInts((std.UIntAllocator*)c, _Newcapacity);
 		*(uint**)c = ptr;
 		*(uint**)((nint)c + 4) = ptr;
 		*(uint**)((nint)c + 8) = (uint*)((int)_Newcapacity * 4 + (nint)ptr);
@@ -636,7 +636,7 @@ internal partial class Module1
 		return d;
 	}
 
-	internal unsafe static std.k* advance(std.k* c, int _Off)
+	internal unsafe static std.BitIterator* advance(std.BitIterator* c, int _Off)
 	{
 		if (_Off < 0)
 		{
@@ -655,11 +655,11 @@ internal partial class Module1
 		return c;
 	}
 
-	internal unsafe static void destroyUIntRange(std.bj* c, uint* _First, uint* _Last)
+	internal unsafe static void destroyUIntRange(std.UIntVector* c, uint* _First, uint* _Last)
 	{
 	}
 
-	internal unsafe static uint* allocateUInts(std.bm* c, uint _Count)
+	internal unsafe static uint* allocateUInts(std.UIntAllocator* c, uint _Count)
 	{
 		if (_Count > 1073741823)
 		{
@@ -682,7 +682,7 @@ internal partial class Module1
 		return (uint*)result;
 	}
 
-	internal unsafe static void resize(std.bj* c, uint _Newsize, uint* _Val)
+	internal unsafe static void resize(std.UIntVector* c, uint _Newsize, uint* _Val)
 	{
 		int last = *(int*)((nint)c + 4);
 		int first = *(int*)c;
@@ -696,7 +696,7 @@ internal partial class Module1
 			if (_Newsize <= (uint)(*(int*)((nint)c + 8) - first >> 2))
 			{
 				uint* second = (uint*)last;
-				*(int*)((nint)c + 4) = (int)fillUInts(second, _Newsize - num, _Val, (std.bm*)c);
+				*(int*)((nint)c + 4) = (int)fillUInts(second, _Newsize - num, _Val, (std.UIntAllocator*)c);
 			}
 			else
 			{
@@ -705,7 +705,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static uint calculateGrowth(std.aq* c, uint _Newsize)
+	internal unsafe static uint calculateGrowth(std.RPSPointVector* c, uint _Newsize)
 	{
 		uint num = (uint)((*(int*)((nint)c + 8) - *(int*)c) / 80);
 		uint num2 = num >> 1;
@@ -717,7 +717,7 @@ internal partial class Module1
 		return (num3 >= _Newsize) ? num3 : _Newsize;
 	}
 
-	internal unsafe static RPSPoint* allocateRPSPoints(std.bf* c, uint _Count)
+	internal unsafe static RPSPoint* allocateRPSPoints(std.RPSPointAllocator* c, uint _Count)
 	{
 		if (_Count > 53687091)
 		{
@@ -745,7 +745,7 @@ internal partial class Module1
 		return (int*)(i * 4 + (nint)c);
 	}
 
-	internal unsafe static void decomposeLU(TooN.bh* c)
+	internal unsafe static void decomposeLU(TooN.LU3* c)
 	{
 		double* elements = (double*)c;
 		int m = 0;
@@ -780,7 +780,7 @@ internal partial class Module1
 		*(int*)((nint)c + 80) = 3;
 	}
 
-	internal unsafe static void copyMatrix2x2(TooN.u* c, TooN.ae* m)
+	internal unsafe static void copyMatrix2x2(TooN.u* c, TooN.Matrix2x2* m)
 	{
 		*(double*)m = *(double*)c;
 		*(double*)((nint)m + 8) = *(double*)((nint)c + 8);
@@ -788,19 +788,19 @@ internal partial class Module1
 		*(double*)((nint)m + 24) = *(double*)((nint)c + 24);
 	}
 
-	internal unsafe static TooN.bn* slice(TooN.Internal.bc* c, TooN.bn* d, int start, int length)
+	internal unsafe static TooN.VectorSlice* slice(TooN.Internal.bc* c, TooN.VectorSlice* d, int start, int length)
 	{
 		checkVectorSlice(3, start, length);
 		*(TooN.Internal.bc**)d = c;
 		return d;
 	}
 
-	internal unsafe static double dot3(TooN.j* v1, TooN.j* v2)
+	internal unsafe static double dot3(TooN.Vector3* v1, TooN.Vector3* v2)
 	{
 		return *(double*)((nint)v1 + 8) * *(double*)((nint)v2 + 8) + *(double*)v1 * *(double*)v2 + *(double*)((nint)v1 + 16) * *(double*)((nint)v2 + 16);
 	}
 
-	internal unsafe static void zeroMatrix3x3(TooN.q* c, TooN.ap* m)
+	internal unsafe static void zeroMatrix3x3(TooN.q* c, TooN.Matrix3x3* m)
 	{
 		*(double*)m = 0.0;
 		*(double*)((nint)m + 8) = 0.0;
@@ -813,7 +813,7 @@ internal partial class Module1
 		*(double*)((nint)m + 64) = 0.0;
 	}
 
-	internal unsafe static uint* moveUInts(uint* _First, uint* _Last, uint* _Dest, std.bm* _Al)
+	internal unsafe static uint* moveUInts(uint* _First, uint* _Last, uint* _Dest, std.UIntAllocator* _Al)
 	{
 		int num = (int)((nint)_Last - (nint)_First);
 		memmove(_Dest, _First, (uint)num);
@@ -846,8 +846,8 @@ internal partial class Module1
 		{
 			do
 			{
-				std.an* nativeString = (std.an*)((nint)ptr + 64);
-				releaseVector((std.bj*)nativeString);
+				std.NativeString* nativeString = (std.NativeString*)((nint)ptr + 64);
+				releaseVector((std.UIntVector*)nativeString);
 				ptr = (RPSPoint*)((nint)ptr + 80);
 			}
 			while (ptr != second);
@@ -870,7 +870,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static uint calculateGrowth(std.bj* c, uint _Newsize)
+	internal unsafe static uint calculateGrowth(std.UIntVector* c, uint _Newsize)
 	{
 		uint num = (uint)(*(int*)((nint)c + 8) - *(int*)c >> 2);
 		uint num2 = num >> 1;
@@ -882,7 +882,7 @@ internal partial class Module1
 		return (num3 >= _Newsize) ? num3 : _Newsize;
 	}
 
-	internal unsafe static uint* copyUInts(uint* _First, uint* _Last, uint* _Dest, std.bm* _Al)
+	internal unsafe static uint* copyUInts(uint* _First, uint* _Last, uint* _Dest, std.UIntAllocator* _Al)
 	{
 		int num = (int)((nint)_Last - (nint)_First);
 		memmove(_Dest, _First, (uint)num);
